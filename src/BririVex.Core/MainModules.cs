@@ -5,6 +5,8 @@ using System.Text;
 using System.Windows.Forms;
 using System.IO;
 using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Xml.Linq;
 using BririVex.Core;
 
 namespace BririVex.Core
@@ -153,6 +155,56 @@ namespace BririVex.Core
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+            }
+        }
+    }
+    public static class clsSettings
+    {
+        public static string licenseMachineKey;
+        public static string ConnectionString;
+        static string SettingsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings.xml");
+        public static void LoadXml()
+        {
+            XElement Root = XElement.Load(SettingsPath);
+            licenseMachineKey = (string)Root.Element("licenseMachineKey");
+            ConnectionString = (string)Root.Element("ConnectionString");
+        }
+        public static void SaveXml()
+        {
+            new XElement("Settings", new XElement("licenseMachineKey", licenseMachineKey), new XElement("ConnectionString", ConnectionString)).Save(SettingsPath);
+        }
+    }
+    public static class MainModule
+    {
+        public static string LockedKeyPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LockedKeys.json");
+        public static clsDBCore MainDBCore = new clsDBCore();
+        public static bool ParseBoolean(object Value)
+        {
+            return Value != null && Value != DBNull.Value && Convert.ToBoolean(Value);
+        }
+        public static DateTime GetCurrentDate()
+        {
+            return DateTime.Now;
+        }
+    }
+    public class clsDBCore
+    {
+        public object GetValue(string SQL)
+        {
+            using (SqlConnection Connection = new SqlConnection(clsSettings.ConnectionString))
+            using (SqlCommand Command = new SqlCommand(SQL, Connection))
+            {
+                Connection.Open();
+                return Command.ExecuteScalar();
+            }
+        }
+        public int ExecuteNonQuery(string SQL)
+        {
+            using (SqlConnection Connection = new SqlConnection(clsSettings.ConnectionString))
+            using (SqlCommand Command = new SqlCommand(SQL, Connection))
+            {
+                Connection.Open();
+                return Command.ExecuteNonQuery();
             }
         }
     }
