@@ -7,7 +7,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Xml.Linq;
-using BririVex.Core;
 
 namespace BririVex.Core
 {
